@@ -256,11 +256,12 @@ namespace WindowsFormsApplication1
             image.MakeTransparent(Color.White);
             pictureBox1.Image = image;
         }
-        public void Decode(PictureBox pictureBox1)
+        public ZXing.Result Decode(PictureBox pictureBox1)
         {
             ZXing.BarcodeReader reader = new ZXing.BarcodeReader();
             Bitmap bitmap = (Bitmap)pictureBox1.Image;
             ZXing.Result result = reader.Decode(bitmap);
+            return result;
         }
         /*黑白图片，油漆笔*/
         public Bitmap WhiteAndBlack(Bitmap image, int fz_value, int fb, int huidu, int rotiton)
@@ -343,9 +344,9 @@ namespace WindowsFormsApplication1
                             if (sign > fz_value) signtmp = 255;
                             else signtmp = 0;
                             pDib[x - 1, y] = (byte)signtmp;
-                            // The error is cast to byte, so a negative difference wraps around to
-                            // a large positive value. For example, 200 - 255 becomes 201.
-                            int count = (byte)(sign - signtmp);
+                            // The error stays signed, so a pixel set to white pushes a negative
+                            // error on. For example, 200 - 255 gives -55.
+                            int count = sign - signtmp;
                             newData = pDib[x + 1, y] + count * 3 / 8;
                             if (newData > 255) newData = 255;
                             if (newData < 0) newData = 0;
