@@ -168,7 +168,14 @@ namespace WindowsFormsApplication1
             AddElement(box =>
             {
                 barCode.CreatePicture(box, dialog.FileName, fz, fb, huidu, Rotation);
-                box.Image = barCode.WhiteAndBlack((Bitmap)box.Image, fz, fb, huidu, Rotation);
+                // Mono's MakeTransparent leaves the white it takes out black, so lay it on white again.
+                Bitmap picture = new Bitmap(box.Image.Width, box.Image.Height);
+                using (Graphics g = Graphics.FromImage(picture))
+                {
+                    g.Clear(Color.White);
+                    g.DrawImage(box.Image, 0, 0, picture.Width, picture.Height);
+                }
+                box.Image = barCode.WhiteAndBlack(picture, fz, fb, huidu, Rotation);
             });
         }
 
