@@ -31,6 +31,7 @@ namespace WindowsFormsApplication1
             g.TranslateTransform(-bmp.Width / 2f, -bmp.Height / 2f);  //移动到原点-坐标系统移动到左上角
             g.DrawImage(bmp, new System.Drawing.Point(0, 0));  //绘图   
             g.TranslateTransform(0, 0);
+            g.Dispose();
             return returnBmp;
         }
         /// <summary>
@@ -73,6 +74,8 @@ namespace WindowsFormsApplication1
                 logo_rect.X = bitmap.Width / 2 - logo_rect.Width / 2;
                 logo_rect.Y = bitmap.Height / 2 - logo_rect.Height / 2;
                 g.DrawImage(logo2, logo_rect);
+                g.Dispose();
+                logo2.Dispose();
             }
             // RotateImg turns by 360 minus its argument, so passing 360 - rotation rotates the
             // image by rotation degrees clockwise.
@@ -125,6 +128,8 @@ namespace WindowsFormsApplication1
                 logo_rect.X = bitmap.Width / 2 - logo_rect.Width / 2;
                 logo_rect.Y = bitmap.Height / 2 - logo_rect.Height / 2;
                 g.DrawImage(logo2, logo_rect);
+                g.Dispose();
+                logo2.Dispose();
             }
             pictureBox1.Image = RotateImg(bitmap, 360 - rotation);
         }
@@ -156,12 +161,13 @@ namespace WindowsFormsApplication1
                 // 测量字符串尺寸
                 SizeF sizeF = new SizeF(g.MeasureString(Contents, f));
                 // 绘制字符串
-                g.DrawString(Contents,f, new SolidBrush(Color.Black), 0, 0);
+                g.DrawString(Contents,f, Brushes.Black, 0, 0);
+                g.Dispose();
                 pictureBox1.Image = RotateImg(bitmap, 360 - rotation);
             }
-            catch
+            catch (Exception e)
             {
-                MessageBox.Show("ddddddd");
+                MessageBox.Show(e.ToString());
             }
         }
 
@@ -214,15 +220,17 @@ namespace WindowsFormsApplication1
 
             Pen p = new Pen(Color.Black, line_w);
             g.DrawLine(p, start_x, start_y, end_x, end_y);
+            p.Dispose();
+            g.Dispose();
             pictureBox1.Image = image;
         }
         public void CreatePicture(PictureBox pictureBox1, string fname, int fz, int fb, int huidu, int rotition)
         {
             FileStream Load = new FileStream(fname, FileMode.Open, FileAccess.Read);
             Image image = Image.FromStream(Load);
-            Load.Close();
 
             Bitmap bitmap = new Bitmap(image);
+            Load.Close();
             bitmap.MakeTransparent(Color.White);
             pictureBox1.Image = bitmap;
         }
@@ -248,7 +256,7 @@ namespace WindowsFormsApplication1
                 g.DrawLine(p, h_5, height * i + h_5, (width * (table_clo_n)) + table_linew, height * i + h_5);
                 for (x = 0; x <= table_clo_n; x++)
                 {
-                    g.DrawLine(p, width * x + h_5, height * i, width * x + h_5 + h_5, height * (i + 1));
+                    g.DrawLine(p, width * x + h_5, height * i, width * x + h_5, height * (i + 1));
                 }
                 g.DrawLine(p, h_5, height  * (i + 1) + h_5, (width * (table_clo_n)) + table_linew, height * (i + 1) + h_5);
             }
@@ -335,7 +343,7 @@ namespace WindowsFormsApplication1
                     for (y = 0; y < imageheight; y++)
                     {
                         x = 1;
-                        while (x < imageWidth)
+                        while (x <= imageWidth)
                         {
                             // Error diffusion: the pixel is thresholded against fz_value and the
                             // leftover error is pushed right, down and diagonally, with each
@@ -343,7 +351,7 @@ namespace WindowsFormsApplication1
                             sign = pDib[x, y];
                             if (sign > fz_value) signtmp = 255;
                             else signtmp = 0;
-                            pDib[x - 1, y] = (byte)signtmp;
+                            pDib[x, y] = (byte)signtmp;
                             // The error stays signed, so a pixel set to white pushes a negative
                             // error on. For example, 200 - 255 gives -55.
                             int count = sign - signtmp;
@@ -366,11 +374,10 @@ namespace WindowsFormsApplication1
                             x++;
                         }
                     }
-                    // The final pass thresholds again and shifts back by one column into fImage.
-                    // The last source column keeps the grey value from the first pass.
+                    // The final pass shifts back by one column into fImage.
                     for (y = 0; y < imageheight; y++)
                     {
-                        for (x = 1; x < imageWidth; x++)
+                        for (x = 1; x <= imageWidth; x++)
                         {
                             if (pDib[x, y] > fz_value) fImage[x - 1, y] = 255;
                             else fImage[x - 1, y] = 0;
@@ -416,7 +423,8 @@ namespace WindowsFormsApplication1
                 } 
             }
             // RotateImg disposes image, and a copy of the rotated result is returned.
-            return new Bitmap(RotateImg(image, 360 - rotiton));
+            using (Image rotated = RotateImg(image, 360 - rotiton))
+                return new Bitmap(rotated);
         }
 
         /// <summary>
@@ -472,9 +480,11 @@ namespace WindowsFormsApplication1
         public System.Drawing.Font Font = new Font("Verdana", (float)10.0, GraphicsUnit.Point);
         public DialogResult showPrintPreviewDialog()
         {
-            PrintPreviewDialog ppd = new PrintPreviewDialog();
-            ppd.Document = this;
-            return ppd.ShowDialog();
+            using (PrintPreviewDialog ppd = new PrintPreviewDialog())
+            {
+                ppd.Document = this;
+                return ppd.ShowDialog();
+            }
         }
         public DialogResult ShowPageSettingsDialog()
         {

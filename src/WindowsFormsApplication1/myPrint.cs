@@ -48,7 +48,7 @@ namespace WindowsFormsApplication1
 
                                 if (item.Bounds.X < 0)//X超出了文档则修正
                                 {
-                                    rectangle.X = item.Bounds.Width + item.Bounds.X;
+                                    rectangle.X = 0;
                                     rectangle.Width = item.Bounds.Width;
                                 }
                                 if (item.Bounds.Y < 0)
@@ -71,6 +71,8 @@ namespace WindowsFormsApplication1
             }
 
             bmp2 = bmp;
+            bru.Dispose();
+            g.Dispose();
 
 
             return bmp2;
@@ -299,9 +301,9 @@ namespace WindowsFormsApplication1
                 bb1[ii++] = 0;
                 bb1[ii++] = 0;
 
-                // The row byte count goes in a single byte with the high byte fixed at 0. Integer
-                // division drops any partial byte at the right edge.
-                bb1[ii++] = (byte)(bmp.Width / 8);
+                // The row byte count, rounded up to whole bytes, goes in a single byte with the high
+                // byte fixed at 0.
+                bb1[ii++] = (byte)((bmp.Width + 7) / 8);
                 bb1[ii++] = 0;
 
                 // The height in dots is sent as low byte then high byte.
@@ -540,9 +542,8 @@ namespace WindowsFormsApplication1
                 string str_h = Convert.ToString(label_h);
                 string str_gap = Convert.ToString(label_gap);
 
-                // This divides the pixel width by 8 and rounds down, while GetBytesByBMP_TSPL
-                // emits the rounded-up byte count per row.
-                string str_x = Convert.ToString(bmp.Width / 8);
+                // The byte count per row is rounded up, as GetBytesByBMP_TSPL emits it.
+                string str_x = Convert.ToString((bmp.Width + 7) / 8);
                 string str_y = Convert.ToString(bmp.Height);
                 string str_zhangshu = Convert.ToString(zhangshu);
                 string str_density = Convert.ToString(density);

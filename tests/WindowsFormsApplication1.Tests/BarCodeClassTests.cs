@@ -125,6 +125,13 @@ namespace WindowsFormsApplication1.Tests
             foreach (Point p in new[] { new Point(50, 1), new Point(50, 28), new Point(50, 55), new Point(1, 14), new Point(48, 40), new Point(95, 14) })
                 Assert.True(Dark(image.GetPixel(p.X, p.Y)), p.ToString());
             Assert.Equal(0, CountDark(image, (x, y) => Math.Abs(x % 47 - 24) < 15 && Math.Abs(y % 27 - 14) < 8));
+
+            // With 4 px lines the column dividers stand upright: the same dots are dark near the
+            // top and the bottom of a row.
+            code.CreateTable(table, 4, 2, 2);
+            image = new Bitmap(table.Image);
+            for (int x = 0; x < 100; x++)
+                Assert.True(Dark(image.GetPixel(x, 8)) == Dark(image.GetPixel(x, 20)), "x " + x);
         }
 
         [Fact]

@@ -107,6 +107,10 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(0xFF, text[data + 1]);
             }
 
+            // A width of 84 dots takes 11 bytes a row.
+            string odd = Text(printer.printPicture_TSPL(Canvas(84, 16), 10, 2, 3, 4, 8, false));
+            Assert.Contains("BITMAP 0,0,11,16,1,", odd);
+
             string eightDot = Text(printer.Picture_to_TSPLBMP_Data(Canvas(84, 16), 5, 6));
             Assert.StartsWith("BITMAP 5, 6, 11,16,1,", eightDot);
             Assert.Equal("BITMAP 5, 6, 11,16,1,".Length + 11 * 16, eightDot.Length);
@@ -124,6 +128,8 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new byte[] { 2, 0, 44, 1 }, v10.Skip(40).Take(4));
             Assert.Equal(44 + 300 * 2 + 2, v10.Count);
             Assert.Equal(0x80, v10[44]);
+            // A width of 20 dots takes 3 bytes a row.
+            Assert.Equal(3, printer.printPicture_v10(Filled(20, 8, Color.White), 30, 40, 2, 8, 1)[40]);
 
             List<byte> v300 = printer.printPicture_v300(bmp, 30, 40, 2, 8, 1);
             Assert.Equal(new byte[] { 28, 33, 8, 27, 41, 144, 1, 44, 1, 144, 1, 20, 28, 37, 2 }, v300.Take(15));
