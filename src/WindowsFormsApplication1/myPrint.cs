@@ -301,9 +301,9 @@ namespace WindowsFormsApplication1
                 bb1[ii++] = 0;
                 bb1[ii++] = 0;
 
-                // The row byte count, rounded up to whole bytes, goes in a single byte with the high
-                // byte fixed at 0.
-                bb1[ii++] = (byte)((bmp.Width + 7) / 8);
+                // The row byte count, as packed above, goes in a single byte with the high byte
+                // fixed at 0.
+                bb1[ii++] = (byte)bytes.GetLength(1);
                 bb1[ii++] = 0;
 
                 // The height in dots is sent as low byte then high byte.
@@ -542,8 +542,8 @@ namespace WindowsFormsApplication1
                 string str_h = Convert.ToString(label_h);
                 string str_gap = Convert.ToString(label_gap);
 
-                // The byte count per row is rounded up, as GetBytesByBMP_TSPL emits it.
-                string str_x = Convert.ToString((bmp.Width + 7) / 8);
+                // The byte count per row, as GetBytesByBMP_TSPL packs it.
+                string str_x = Convert.ToString(bytes.GetLength(1));
                 string str_y = Convert.ToString(bmp.Height);
                 string str_zhangshu = Convert.ToString(zhangshu);
                 string str_density = Convert.ToString(density);
