@@ -158,8 +158,6 @@ namespace WindowsFormsApplication1
                 Bitmap bitmap = new Bitmap(width, height);
                 Graphics g = System.Drawing.Graphics.FromImage(bitmap);
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-                // 测量字符串尺寸
-                SizeF sizeF = new SizeF(g.MeasureString(Contents, f));
                 // 绘制字符串
                 g.DrawString(Contents,f, Brushes.Black, 0, 0);
                 g.Dispose();
@@ -268,8 +266,7 @@ namespace WindowsFormsApplication1
         {
             ZXing.BarcodeReader reader = new ZXing.BarcodeReader();
             Bitmap bitmap = (Bitmap)pictureBox1.Image;
-            ZXing.Result result = reader.Decode(bitmap);
-            return result;
+            return reader.Decode(bitmap);
         }
         /*黑白图片，油漆笔*/
         public Bitmap WhiteAndBlack(Bitmap image, int fz_value, int fb, int huidu, int rotiton)
@@ -477,7 +474,7 @@ namespace WindowsFormsApplication1
     /// </summary>
     class DocementBase : System.Drawing.Printing.PrintDocument
     {
-        public System.Drawing.Font Font = new Font("Verdana", (float)10.0, GraphicsUnit.Point);
+        public System.Drawing.Font Font = new Font("Verdana", 10f, GraphicsUnit.Point);
         public DialogResult showPrintPreviewDialog()
         {
             using (PrintPreviewDialog ppd = new PrintPreviewDialog())

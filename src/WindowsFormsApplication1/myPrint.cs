@@ -17,7 +17,6 @@ namespace WindowsFormsApplication1
         public Bitmap Great_HB(MyPicture pictureBox1)
         {
             Bitmap bmp = new Bitmap(pictureBox1.Width, pictureBox1.Height);
-            Bitmap bmp2 = null;
             Graphics g = Graphics.FromImage(bmp);
             Brush bru = new SolidBrush(Color.White);
             // Fills the bitmap with white first so areas without controls come out light instead
@@ -28,7 +27,6 @@ namespace WindowsFormsApplication1
             // draws the bottom-most control first, so controls higher in the z-order paint over
             // it, as on screen.
             List<Control> ctrl = pictureBox1.Controls.Cast<Control>().OrderByDescending(c => pictureBox1.Controls.GetChildIndex(c)).ToList();
-            bmp2 = null;
 
             if (ctrl.Count > 0)
             {
@@ -43,8 +41,6 @@ namespace WindowsFormsApplication1
                             if ((item) is PictureBox)
                             {
                                 Rectangle rectangle = item.Bounds;//定义和控件同样大小的矩形
-                                int locX = item.Bounds.X;
-                                int locY = item.Bounds.Y;
 
                                 if (item.Bounds.X < 0)//X超出了文档则修正
                                 {
@@ -70,12 +66,11 @@ namespace WindowsFormsApplication1
                 pictureBox1.DrawToBitmap(bmp, new Rectangle(0, 0, pictureBox1.Width, pictureBox1.Height));
             }
 
-            bmp2 = bmp;
             bru.Dispose();
             g.Dispose();
 
 
-            return bmp2;
+            return bmp;
         }
 
 
@@ -475,10 +470,9 @@ namespace WindowsFormsApplication1
 
                 for (int i = 0; i < bytes.GetLength(0); ++i)
                 {
-                    // Shifting left then right by 8 leaves the value unchanged for any realistic
-                    // width. The byte cast then keeps the low byte, and temp2 holds the high byte.
-                    // A width of 300 gives 44 and 1.
-                    byte temp1 = (byte)((bytes.GetLength(1) << 8) >> 8);
+                    // The byte cast keeps the low byte, and temp2 holds the high byte. A width of
+                    // 300 gives 44 and 1.
+                    byte temp1 = (byte)bytes.GetLength(1);
                     byte temp2 = (byte)(bytes.GetLength(1) >> 8);
                     // The full prefix is repeated before every 8-dot band, and each band ends with
                     // byte 13.
@@ -508,7 +502,7 @@ namespace WindowsFormsApplication1
                 {
                     // The bytes are returned even after sending. Any failure is shown in a message
                     // box, and null is returned, so callers must check for null.
-                    mycls.Send_Byte(l.ToArray(), l.ToArray().Length);
+                    mycls.Send_Byte(l.ToArray(), l.Count);
                     mycls.CloseDevice();
                 }
                 else
@@ -677,7 +671,7 @@ namespace WindowsFormsApplication1
                 List<byte> l = new List<byte>();
                 for (int i = 0; i < bytes.GetLength(0); i++)
                 {
-                    byte temp1 = (byte)((bytes.GetLength(1) << 8) >> 8);
+                    byte temp1 = (byte)bytes.GetLength(1);
                     byte temp2 = (byte)(bytes.GetLength(1) >> 8);
                     // The same band framing as printPicture but without its first five prefix
                     // bytes. Each band still ends with 13.
@@ -693,7 +687,7 @@ namespace WindowsFormsApplication1
                 // Only this one vendor/product ID pair is tried.
                 if (mycls.OpenUsbDevice(1193, 22352) == 1)
                 {
-                    mycls.Send_Byte(l.ToArray(), l.ToArray().Length);
+                    mycls.Send_Byte(l.ToArray(), l.Count);
                     mycls.CloseDevice();
                 }
                 else
