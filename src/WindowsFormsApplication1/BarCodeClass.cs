@@ -404,16 +404,16 @@ namespace WindowsFormsApplication1
                             if (grey > fz_value)
                             {
                                 if (fb == 1)
-                                    image.SetPixel(x, y, Color.FromArgb(0, 0, 0));
+                                    image.SetPixel(x, y, Color.Black);
                                 else
-                                    image.SetPixel(x, y, Color.FromArgb(255, 255, 255));
+                                    image.SetPixel(x, y, Color.White);
                             }
                             else
                             {
                                 if (fb == 1)
-                                    image.SetPixel(x, y, Color.FromArgb(255, 255, 255));
+                                    image.SetPixel(x, y, Color.White);
                                 else
-                                    image.SetPixel(x, y, Color.FromArgb(0, 0, 0));
+                                    image.SetPixel(x, y, Color.Black);
                             }
                         }
                     }
