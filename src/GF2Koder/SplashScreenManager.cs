@@ -54,18 +54,18 @@ namespace GF2Koder
             }
             catch (Exception)
             {
-                var isRunning = false;
+                var closed = false;
                 errorTime++;
-                while (isRunning == false && errorTime < 20)
+                while (closed == false && errorTime < 20)
                 {
                     try
                     {
-                        isRunning = true;
+                        closed = true;
                         LoadingForm.Invoke(new MethodInvoker(LoadingForm.Close));
                     }
                     catch (Exception)
                     {
-                        isRunning = false;
+                        closed = false;
                         errorTime++;
                     }
                 }

@@ -222,7 +222,7 @@ namespace WindowsFormsApplication1
             g.Dispose();
             pictureBox1.Image = image;
         }
-        public void CreatePicture(PictureBox pictureBox1, string fname, int fz, int fb, int huidu, int rotition)
+        public void CreatePicture(PictureBox pictureBox1, string fname, int fz, int fb, int huidu, int rotation)
         {
             FileStream Load = new FileStream(fname, FileMode.Open, FileAccess.Read);
             Image image = Image.FromStream(Load);
@@ -247,16 +247,16 @@ namespace WindowsFormsApplication1
              int i, x;
              // Half the line width shifts each stroke so the pen lies inside the bitmap edge
              // instead of being half clipped.
-             int h_5 = table_linew / 2;
+             int halfLine = table_linew / 2;
 
              for (i = 0; i < table_row_n; i++)
             {
-                g.DrawLine(p, h_5, height * i + h_5, (width * (table_clo_n)) + table_linew, height * i + h_5);
+                g.DrawLine(p, halfLine, height * i + halfLine, (width * (table_clo_n)) + table_linew, height * i + halfLine);
                 for (x = 0; x <= table_clo_n; x++)
                 {
-                    g.DrawLine(p, width * x + h_5, height * i, width * x + h_5, height * (i + 1));
+                    g.DrawLine(p, width * x + halfLine, height * i, width * x + halfLine, height * (i + 1));
                 }
-                g.DrawLine(p, h_5, height  * (i + 1) + h_5, (width * (table_clo_n)) + table_linew, height * (i + 1) + h_5);
+                g.DrawLine(p, halfLine, height  * (i + 1) + halfLine, (width * (table_clo_n)) + table_linew, height * (i + 1) + halfLine);
             }
 
             image.MakeTransparent(Color.White);
@@ -269,9 +269,9 @@ namespace WindowsFormsApplication1
             return reader.Decode(bitmap);
         }
         /*黑白图片，油漆笔*/
-        public Bitmap WhiteAndBlack(Bitmap image, int fz_value, int fb, int huidu, int rotiton)
+        public Bitmap WhiteAndBlack(Bitmap image, int fz_value, int fb, int huidu, int rotation)
         {
-            bool isblacthwite = false;
+            bool needConvert = false;
             /*检测当前图片是否是黑白图片*/
 
              if (huidu == 0)
@@ -291,19 +291,19 @@ namespace WindowsFormsApplication1
                         }
                         else
                         {
-                            isblacthwite = true;
+                            needConvert = true;
                             break;
                         }
                     }
-                    if (isblacthwite)
+                    if (needConvert)
                         break;
                 }
            }
            else
            {
-                isblacthwite = true;
+                needConvert = true;
             }
-            if (isblacthwite == true)
+            if (needConvert == true)
             {
                 int imageWidth, imageheight, x, y;
                 byte tmpBuf1;
@@ -420,7 +420,7 @@ namespace WindowsFormsApplication1
                 } 
             }
             // RotateImg disposes image, and a copy of the rotated result is returned.
-            using (Image rotated = RotateImg(image, 360 - rotiton))
+            using (Image rotated = RotateImg(image, 360 - rotation))
                 return new Bitmap(rotated);
         }
 
